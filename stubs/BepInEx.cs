@@ -14,8 +14,7 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -71,7 +70,7 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static GameObject ManagerObject { get; private set; }
+        static GameObject ManagerObject;
         static readonly HashSet<string> Loaded = new HashSet<string>();
 
         /// <summary>as the loader does: each plug-in of the assembly, once a process, on a kept object, so its Awake runs</summary>

@@ -127,7 +127,7 @@ public sealed class ScanNodeProperties : MonoBehaviour
     public bool requiresLineOfSight;
 }
 
-public enum ScreenShakeType { Small, Big }
+public enum ScreenShakeType { Big }
 
 public sealed class HUDManager : NetworkBehaviour
 {

@@ -62,11 +62,11 @@ namespace Unity.Netcode
     {
         readonly MemoryStream _bytes = new MemoryStream();
         readonly BinaryWriter _w;
-        public FastBufferWriter(int size, Allocator allocator, int maxSize = -1) => _w = new BinaryWriter(_bytes);
+        public FastBufferWriter(int size, Allocator allocator) => _w = new BinaryWriter(_bytes);
         public void WriteValueSafe(int value) => _w.Write(value);
         public void WriteValueSafe(float value) => _w.Write(value);
         public void WriteValueSafe(bool value) => _w.Write(value);
-        public void WriteValueSafe(string s, bool oneByteChars = false) => _w.Write(s ?? "");
+        public void WriteValueSafe(string s) => _w.Write(s ?? "");
         public byte[] ToArray() { _w.Flush(); return _bytes.ToArray(); }
         public void Dispose() => _w.Dispose();
     }
@@ -78,7 +78,7 @@ namespace Unity.Netcode
         public void ReadValueSafe(out int value) => value = _r.ReadInt32();
         public void ReadValueSafe(out float value) => value = _r.ReadSingle();
         public void ReadValueSafe(out bool value) => value = _r.ReadBoolean();
-        public void ReadValueSafe(out string s, bool oneByteChars = false) => s = _r.ReadString();
+        public void ReadValueSafe(out string s) => s = _r.ReadString();
     }
 
     public class NetworkBehaviour : MonoBehaviour { }
@@ -87,6 +87,6 @@ namespace Unity.Netcode
     {
         public bool IsSpawned { get; private set; }
         /// <summary>marks it spawned: in the game this is what makes it exist on every client</summary>
-        public void Spawn(bool destroyWithScene = false) => IsSpawned = true;
+        public void Spawn() => IsSpawned = true;
     }
 }

@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Temp, Persistent }
+    public enum Allocator { Temp }
 }
 
 namespace UnityEngine
@@ -185,7 +185,7 @@ namespace UnityEngine
         }
     }
 
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Cylinder, Cube }
 
     public sealed class GameObject : Object
     {
@@ -284,7 +284,7 @@ namespace UnityEngine
         public Quaternion localRotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
 
-        public Transform parent { get => _parent; set => SetParent(value, true); }
+        public Transform parent => _parent;
         public Transform root => _parent == null ? this : _parent.root;
         public void SetParent(Transform p, bool worldPositionStays)
         {
@@ -337,7 +337,7 @@ namespace UnityEngine
 
     // ---- physics: box colliders only -----------------------------------------
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore }
 
     public struct RaycastHit { public Vector3 point, normal; }
 
@@ -483,7 +483,7 @@ namespace UnityEngine
     }
 
     public enum TextureFormat { RGBA32 = 4 }
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
 
     public class Texture : Object
     {
@@ -526,17 +526,17 @@ namespace UnityEngine
 
     public sealed class MeshRenderer : Renderer { }
 
-    public enum LightType { Spot, Directional, Point }
+    public enum LightType { Point }
 
     public sealed class Light : Behaviour
     {
         public LightType type { get; set; }
     }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World }
-    public enum ParticleSystemShapeType { Sphere, Cone }
-    public enum ParticleSystemRenderMode { Billboard, Mesh }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear }
+    public enum ParticleSystemSimulationSpace { World }
+    public enum ParticleSystemShapeType { Cone }
+    public enum ParticleSystemRenderMode { Mesh }
 
     /// <summary>particles aren't simulated: its modules are plain values, and Emit only counts</summary>
     public sealed class ParticleSystem : Component
@@ -570,7 +570,7 @@ namespace UnityEngine
         // the engine gives every particle system its renderer
         void Awake() => gameObject.AddComponent<ParticleSystemRenderer>();
         public void Emit(int count) => particleCount = Math.Min(main.maxParticles, particleCount + count);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) particleCount = 0; }
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) => particleCount = 0;
     }
 
     public sealed class ParticleSystemRenderer : Renderer
@@ -584,20 +584,19 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        int _channels;
         float[] _data;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, _data = new float[lengthSamples * channels] };
+            new AudioClip { name = name, samples = lengthSamples, _channels = channels, _data = new float[lengthSamples * channels] };
         public bool SetData(float[] data, int offsetSamples)
         {
-            int at = offsetSamples * channels;
+            int at = offsetSamples * _channels;
             Array.Copy(data, 0, _data, at, Math.Min(data.Length, _data.Length - at));
             return true;
         }
     }
 
-    public enum AudioRolloffMode { Logarithmic, Linear }
+    public enum AudioRolloffMode { Linear }
 
     public sealed class AudioSource : Behaviour
     {
@@ -627,7 +626,7 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.Rendering.HighDefinition
 {
-    public enum LightUnit { Lumen, Candela, Lux }
+    public enum LightUnit { Lumen }
 
     public sealed class HDAdditionalLightData : MonoBehaviour
     {

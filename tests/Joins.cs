@@ -11,8 +11,11 @@ public class Joins : Fresh
     {
         Game.Lobby(save: "LCSaveFile2"); var wheel = Game.Company();
         GameNetworkManager.Instance.ResetSavedGameValues();
-        Spin(wheel, Kind.Even);
+        Host.Forced = (byte)Kind.Even; Game.PressE(wheel);
         GameNetworkManager.Instance.SaveGame();
+        Game.Lobby(save: "LCSaveFile3");                        // another save, never spun: its own count, and no spin left over
+        Assert.Equal(1, Host.SpinsLeft);
+        Assert.False(Spinner.Active);
         Game.Lobby(save: "LCSaveFile2");
         Assert.Equal(0, Host.SpinsLeft);
         GameNetworkManager.Instance.ResetSavedGameValues();
