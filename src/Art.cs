@@ -206,10 +206,11 @@ internal static class Art
         for (int i = 0; i < seg; i++) for (int j = 0; j < side; j++)
         {
             int a = i * row + j, b = (i + 1) * row + j;
-            tri.AddRange(new[] { a, a + 1, b, b, a + 1, b + 1 });
+            // Wound so each face points along its outward tube normal, the inner wall's included.
+            tri.AddRange(new[] { a, b, a + 1, b, b + 1, a + 1 });
         }
         var m = new Mesh { name = "QuotaRoulette.Torus" };
-        m.SetVertices(v); m.SetNormals(nrm); m.SetTriangles(tri, 0); FixWinding(m); m.RecalculateBounds();
+        m.SetVertices(v); m.SetNormals(nrm); m.SetTriangles(tri, 0); m.RecalculateBounds();
         return m;
     }
 

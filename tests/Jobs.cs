@@ -59,6 +59,10 @@ public class Jobs : Fresh
         Game.Lobby(); Game.Company();
         var first = Wheel.Root.transform.position;              // 2.5 m out from the counter, 4 m along
         Assert.Equal(new[] { 2.5f, 0f, 4f }, new[] { first.x, first.y, first.z });
+        var rim = Wheel.Root.GetComponentsInChildren<MeshFilter>(true).Single(f => f.gameObject.name == "Rim").sharedMesh;
+        var (v, n, t) = (rim.vertices, rim.normals, rim.triangles);  // each triangle faces out of the tube, inner wall too
+        for (int i = 0; i < t.Length; i += 3)
+            Assert.True(Vector3.Dot(Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]), n[t[i]]) > 0);
         Game.Lobby(); Game.Company(first + Vector3.up);
         Assert.True(Vector3.Distance(first, Wheel.Root.transform.position) > 1f);
         Plugin.PlaceOut.Value = 3f; Plugin.PlaceAlong.Value = -5f; Plugin.ManualPlacement.Value = true;
