@@ -122,44 +122,44 @@ namespace QuotaRoulette
 
         static void Place(DepositItemsDesk desk, out Vector3 pos, out Quaternion rot)
         {
-            var ss = StartOfRound.Instance;
-            int mask = ss != null ? ss.collidersAndRoomMaskAndDefault : 1107298561;
-            Vector3 desk0 = desk.triggerCollider != null
+            var start = StartOfRound.Instance;
+            int mask = start != null ? start.collidersAndRoomMaskAndDefault : 1107298561;
+            Vector3 deskCentre = desk.triggerCollider != null
                 ? desk.triggerCollider.bounds.center : desk.transform.position;
-            Vector3 entrance = ss != null && ss.shipDoorNode != null ? ss.shipDoorNode.position
-                : ss != null ? ss.elevatorTransform.position : desk0 + Vector3.right * 15f;
+            Vector3 entrance = start != null && start.shipDoorNode != null ? start.shipDoorNode.position
+                : start != null ? start.elevatorTransform.position : deskCentre + Vector3.right * 15f;
 
             // Axis-aligned directions from the counter: out toward the entrance side, and along it.
-            Vector3 outward = (entrance - desk0).x >= 0 ? Vector3.right : Vector3.left;
+            Vector3 outward = (entrance - deskCentre).x >= 0 ? Vector3.right : Vector3.left;
             // "Across" points along z, away from the entrance. The search tries both signs, so
             // this only sets the direction of PlaceAlong and the last fallback.
-            Vector3 across = (entrance - desk0).z <= 0 ? Vector3.forward : Vector3.back;
+            Vector3 across = (entrance - deskCentre).z <= 0 ? Vector3.forward : Vector3.back;
 
             // The floor height in front of the counter is what every spot answers to.
-            float refY = desk0.y - 1f;
+            float refY = deskCentre.y - 1f;
             // Sampled 1.5 m out from the counter's centre. If nothing is hit, it assumes the floor
             // is 1 m below that centre.
-            if (Physics.Raycast(desk0 + outward * 1.5f + Vector3.up * 0.5f, Vector3.down,
+            if (Physics.Raycast(deskCentre + outward * 1.5f + Vector3.up * 0.5f, Vector3.down,
                     out RaycastHit look, 5f, mask, QueryTriggerInteraction.Ignore))
                 refY = look.point.y;
 
             var drop = UnityEngine.Object.FindObjectOfType<ItemDropship>();
 
-            Vector3 look2 = desk0 + outward * 4f;
+            Vector3 lookAt = deskCentre + outward * 4f;
             Quaternion Facing(Vector3 cand)
             {
-                Vector3 f = look2 - cand; f.y = 0;
+                Vector3 f = lookAt - cand; f.y = 0;
                 // A spot within 0.5 m of the look target has no usable direction, so it faces
                 // straight outward.
                 if (f.sqrMagnitude < 0.25f) f = outward;
                 return Quaternion.LookRotation(f.normalized, Vector3.up)
                      * Quaternion.Euler(0, Plugin.PlaceTurn.Value, 0);
             }
-            look2.y = refY;
+            lookAt.y = refY;
 
             if (Plugin.ManualPlacement.Value)
             {
-                var want = desk0 + outward * Plugin.PlaceOut.Value + across * Plugin.PlaceAlong.Value;
+                var want = deskCentre + outward * Plugin.PlaceOut.Value + across * Plugin.PlaceAlong.Value;
                 // Manual placement skips every clearance check. Without floor below, it stands at
                 // the reference height anyway.
                 if (!Floor(want, refY, mask, out pos)) pos = new Vector3(want.x, refY, want.z);
@@ -176,31 +176,31 @@ namespace QuotaRoulette
             // m, and so on, 48 spots in all. The first clear one wins.
             foreach (float f in along) foreach (float s in side) foreach (float t in depth)
             {
-                Vector3 cand = desk0 + outward * t + across * (f * s);
+                Vector3 cand = deskCentre + outward * t + across * (f * s);
                 if (!Floor(cand, refY, mask, out Vector3 floor)) continue;
                 // The first spot with floor is remembered even if later checks reject it. It
                 // becomes the fallback.
                 if (!have) { fallback = floor; have = true; }
 
                 // Keep the path from the counter to the entrance clear.
-                if (SegDist(floor, desk0, entrance) < 2.2f) continue;
+                if (SegDist(floor, deskCentre, entrance) < 2.2f) continue;
                 if (drop != null && Vector3.Distance(floor, drop.transform.position) < 4f) continue;
 
-                var rot2 = Facing(floor);
+                var rotation = Facing(floor);
                 // Place runs before Root exists, so this clearance box cannot hit the wheel's own
                 // body. It spans 2.3 m wide, 3.2 m tall and 0.9 m deep, sitting 0.15 m to 3.35 m
                 // above the floor, a little larger than the 2.2 by 3.3 body collider.
                 if (Physics.CheckBox(floor + Vector3.up * 1.75f, new Vector3(1.15f, 1.6f, 0.45f),
-                        rot2, mask, QueryTriggerInteraction.Ignore)) continue;
+                        rotation, mask, QueryTriggerInteraction.Ignore)) continue;
 
-                pos = floor; rot = rot2; return;
+                pos = floor; rot = rotation; return;
             }
 
             Plugin.Log.LogWarning("Quota Roulette: no clear spot found beside the counter; " +
                 "standing it at the first floor found (Manual placement can move it).");
             // With no floor found anywhere, the wheel stands at the counter's floor height, 2.5 m
             // out and 4 m along.
-            pos = have ? fallback : new Vector3(desk0.x, refY, desk0.z) + outward * 2.5f + across * 4f;
+            pos = have ? fallback : new Vector3(deskCentre.x, refY, deskCentre.z) + outward * 2.5f + across * 4f;
             rot = Facing(pos);
         }
 
@@ -216,7 +216,7 @@ namespace QuotaRoulette
             // The wheel lives in the desk's scene, so it goes away when that scene unloads.
             SceneManager.MoveGameObjectToScene(Root, desk.gameObject.scene);
             Root.transform.SetPositionAndRotation(p, rot);
-            var ru = Root.transform;
+            var root = Root.transform;
 
             var litSrc = Art.LitSource(desk);
             var redM = Art.Lit(litSrc, "Red", new Color(0.42f, 0.05f, 0.04f), 0.35f, 0.45f);
@@ -234,17 +234,17 @@ namespace QuotaRoulette
             var flat = Quaternion.Euler(90, 0, 0);
 
             // Base, legs and backboard.
-            Part("Base", ru, cube, redM, new Vector3(0, 0.06f, -0.10f), Quaternion.identity, new Vector3(1.8f, 0.12f, 0.8f));
-            Part("Plinth", ru, cube, steelM, new Vector3(0, 0.15f, -0.12f), Quaternion.identity, new Vector3(1.5f, 0.06f, 0.5f));
+            Part("Base", root, cube, redM, new Vector3(0, 0.06f, -0.10f), Quaternion.identity, new Vector3(1.8f, 0.12f, 0.8f));
+            Part("Plinth", root, cube, steelM, new Vector3(0, 0.15f, -0.12f), Quaternion.identity, new Vector3(1.5f, 0.06f, 0.5f));
             foreach (float x in new[] { -0.7f, 0.7f })
-                Part("Leg", ru, cube, steelM, new Vector3(x, 1.65f, -0.14f), Quaternion.identity, new Vector3(0.08f, 3.3f, 0.08f));
+                Part("Leg", root, cube, steelM, new Vector3(x, 1.65f, -0.14f), Quaternion.identity, new Vector3(0.08f, 3.3f, 0.08f));
             // The primitive cylinder is 1 across, so a scale of 2.2 makes the backboard's radius
             // BackR. The rotation turns its flat side to the front.
-            Part("Back", ru, cyl, redM, C + new Vector3(0, 0, -0.06f), flat, new Vector3(2.2f, 0.04f, 2.2f));
-            Part("Axle", ru, cyl, steelM, C + new Vector3(0, 0, -0.12f), flat, new Vector3(0.12f, 0.05f, 0.12f));
+            Part("Back", root, cyl, redM, C + new Vector3(0, 0, -0.06f), flat, new Vector3(2.2f, 0.04f, 2.2f));
+            Part("Axle", root, cyl, steelM, C + new Vector3(0, 0, -0.12f), flat, new Vector3(0.12f, 0.05f, 0.12f));
 
             _disc = new GameObject("Disc").transform;
-            _disc.SetParent(ru, false); _disc.localPosition = C;
+            _disc.SetParent(root, false); _disc.localPosition = C;
             var face = new GameObject("Face"); face.transform.SetParent(_disc, false);
             face.AddComponent<MeshFilter>().sharedMesh = Art.Disc(FaceR, 96);
             face.AddComponent<MeshRenderer>().sharedMaterial = faceM;
@@ -255,7 +255,7 @@ namespace QuotaRoulette
                     Quaternion.Euler(0, 0, i * 22.5f) * new Vector3(0, FaceR - 0.05f, 0) + new Vector3(0, 0, 0.03f),
                     flat, new Vector3(0.03f, 0.03f, 0.03f));
 
-            var rim = new GameObject("Rim"); rim.transform.SetParent(ru, false); rim.transform.localPosition = C;
+            var rim = new GameObject("Rim"); rim.transform.SetParent(root, false); rim.transform.localPosition = C;
             rim.AddComponent<MeshFilter>().sharedMesh = Art.Torus(FaceR + 0.03f, 0.035f, 96, 12);
             rim.AddComponent<MeshRenderer>().sharedMaterial = brassM;
 
@@ -263,14 +263,14 @@ namespace QuotaRoulette
             for (int i = 0; i < Bulbs; i++)
             {
                 // One bulb every 15 degrees, on a ring between the face and the backboard's edge.
-                var b = Part("Bulb", ru, sph, _bulbOff, C + Quaternion.Euler(0, 0, i * 360f / Bulbs) * new Vector3(0, BulbR, 0),
+                var b = Part("Bulb", root, sph, _bulbOff, C + Quaternion.Euler(0, 0, i * 360f / Bulbs) * new Vector3(0, BulbR, 0),
                     Quaternion.identity, Vector3.one * 0.07f);
                 b.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 _bulbs[i] = b.GetComponent<MeshRenderer>();
             }
 
             _pointer = new GameObject("Pointer").transform;
-            _pointer.SetParent(ru, false);
+            _pointer.SetParent(root, false);
             _pointer.localPosition = C + new Vector3(0, 1.12f, 0.1f);
             var wedge = new GameObject("Wedge"); wedge.transform.SetParent(_pointer, false);
             wedge.transform.localPosition = new Vector3(0, -0.24f, 0);
@@ -279,22 +279,22 @@ namespace QuotaRoulette
             Part("PointerCap", _pointer, sph, redM, new Vector3(0, 0, 0.01f), flat, new Vector3(0.1f, 0.04f, 0.1f));
 
             // Sign on top.
-            Part("Sign", ru, cube, redM, new Vector3(0, 3.2f, -0.06f), Quaternion.identity, new Vector3(1.9f, 0.56f, 0.06f));
-            Part("SignTrim", ru, cube, brassM, new Vector3(0, 3.2f, -0.07f), Quaternion.identity, new Vector3(1.98f, 0.64f, 0.04f));
+            Part("Sign", root, cube, redM, new Vector3(0, 3.2f, -0.06f), Quaternion.identity, new Vector3(1.9f, 0.56f, 0.06f));
+            Part("SignTrim", root, cube, brassM, new Vector3(0, 3.2f, -0.07f), Quaternion.identity, new Vector3(1.98f, 0.64f, 0.04f));
 
-            var glyphLit = Art.Unlit("Title", new Color(1f, 0.82f, 0.4f), Art.Glyphs);
+            var goldText = Art.Unlit("Title", new Color(1f, 0.82f, 0.4f), Art.Glyphs);
             var whiteText = Art.Unlit("Status", new Color(1f, 0.97f, 0.9f), Art.Glyphs);
-            if (glyphLit != null && whiteText != null)
+            if (goldText != null && whiteText != null)
             {
                 var title = new Mesh { name = "QuotaRoulette.Title" };
                 Art.Text(title, "QUOTA ROULETTE", 0.20f, 1.75f);
-                TextPart("Title", ru, title, glyphLit, new Vector3(0, 3.3f, -0.02f));
+                TextPart("Title", root, title, goldText, new Vector3(0, 3.3f, -0.02f));
                 _status = new Mesh { name = "QuotaRoulette.Status" };
-                TextPart("Status", ru, _status, whiteText, new Vector3(0, 3.07f, -0.02f));
+                TextPart("Status", root, _status, whiteText, new Vector3(0, 3.07f, -0.02f));
             }
 
             // A warm light above the wheel.
-            var ln = new GameObject("Lamp"); ln.transform.SetParent(ru, false);
+            var ln = new GameObject("Lamp"); ln.transform.SetParent(root, false);
             ln.transform.localPosition = C + new Vector3(0, 1.2f, BackR);
             ln.AddComponent<Light>().type = LightType.Point;
             _lamp = ln.AddComponent<HDAdditionalLightData>();
@@ -303,7 +303,7 @@ namespace QuotaRoulette
             _lamp.range = 6f;
             _lamp.color = new Color(1f, 0.82f, 0.6f);
 
-            var au = new GameObject("Audio"); au.transform.SetParent(ru, false);
+            var au = new GameObject("Audio"); au.transform.SetParent(root, false);
             au.transform.localPosition = C;
             _audio = au.AddComponent<AudioSource>();
             _audio.playOnAwake = false;
@@ -315,17 +315,17 @@ namespace QuotaRoulette
 
             // Solid body on the Room layer.
             int body = LayerMask.NameToLayer("Room");
-            var bd = new GameObject("Body"); bd.transform.SetParent(ru, false);
+            var bd = new GameObject("Body"); bd.transform.SetParent(root, false);
             // Fallback layer numbers are used only when the named layer does not exist.
             bd.layer = body >= 0 ? body : 8;
             var bc = bd.AddComponent<BoxCollider>();
             bc.center = new Vector3(0, 1.65f, -0.08f);
             bc.size = new Vector3(2.2f, 3.3f, 0.3f);
 
-            _trigger = Trigger(ru);
+            _trigger = Trigger(root);
 
             // A scan node, so the scanner names the wheel.
-            var sc = new GameObject("ScanNode"); sc.transform.SetParent(ru, false);
+            var sc = new GameObject("ScanNode"); sc.transform.SetParent(root, false);
             sc.transform.localPosition = C;
             int lay = LayerMask.NameToLayer("ScanNode"); sc.layer = lay >= 0 ? lay : 22;
             var scCol = sc.AddComponent<BoxCollider>(); scCol.isTrigger = true;
@@ -335,7 +335,7 @@ namespace QuotaRoulette
 
             // One burst per colour, fired on a good result.
             foreach (var c in new[] { new Color(1f, 0.8f, 0.25f), new Color(0.85f, 0.12f, 0.1f), new Color(0.95f, 0.95f, 0.92f) })
-            { var cf = Confetti(ru, c); if (cf != null) _confetti.Add(cf); }
+            { var cf = Confetti(root, c); if (cf != null) _confetti.Add(cf); }
 
             // Start the peg count from the resting angle so the first frame after a rebuild does
             // not click. For example, an angle of 50 gives peg 2.
