@@ -218,9 +218,9 @@ internal static class Art
     internal static Mesh Wedge(float length, float width, float thick)
     {
         float hw = width / 2, ht = thick / 2;
-        var z = Vector3.zero; var tip = new Vector3(-hw, length, 0); var other = new Vector3(hw, length, 0);
-        var pts = new[] { z + Vector3.forward * ht, tip + Vector3.forward * ht, other + Vector3.forward * ht,
-                          z - Vector3.forward * ht, tip - Vector3.forward * ht, other - Vector3.forward * ht };
+        var tip = Vector3.zero; var baseLeft = new Vector3(-hw, length, 0); var baseRight = new Vector3(hw, length, 0);
+        var pts = new[] { tip + Vector3.forward * ht, baseLeft + Vector3.forward * ht, baseRight + Vector3.forward * ht,
+                          tip - Vector3.forward * ht, baseLeft - Vector3.forward * ht, baseRight - Vector3.forward * ht };
         var b = new FaceBuilder { pts = pts, v = new List<Vector3>(), tri = new List<int>() };
         // Each face gets its own copies of its corners, so RecalculateNormals gives flat faces
         // with hard edges. Two triangle faces come first, then three quads for the sides.
@@ -288,11 +288,11 @@ internal static class Art
 
     // face builder: triangulate `idx` (a fan around pts[idx[0]]), appending vertices+tris
     private struct FaceBuilder { public List<Vector3> v; public Vector3[] pts; public List<int> tri; }
-    private static void AddFace(int[] idx, ref FaceBuilder a)
+    private static void AddFace(int[] idx, ref FaceBuilder builder)
     {
-        int b = a.v.Count; foreach (var k in idx) a.v.Add(a.pts[k]);
+        int b = builder.v.Count; foreach (var k in idx) builder.v.Add(builder.pts[k]);
         // A fan from idx[0], so a quad's 4 indices make 2 triangles; this only holds for convex
         // faces.
-        for (int k = 1; k + 1 < idx.Length; k++) a.tri.AddRange(new[] { b, b + k, b + k + 1 });
+        for (int k = 1; k + 1 < idx.Length; k++) builder.tri.AddRange(new[] { b, b + k, b + k + 1 });
     }
 }
